@@ -205,9 +205,9 @@ namespace WSACrashHelper
                 anr.AppVersion = GetAppVersion(anr.AppName);
             }
 
-            // Takes the indented "at" block after a line with "|", up to a blank line.
+            // Takes the indented "at" block after a line with "|", up to the first blank line.
             // FirstStackLine keeps its leading whitespace.
-            Match firstCodeFrame = Regex.Match(content, @"\|[^\n]+\n(\s+at.*)\n\n", RegexOptions.Multiline | RegexOptions.Singleline);
+            Match firstCodeFrame = Regex.Match(content, @"\|[^\n]+\n(\s+at.*?)\n\n", RegexOptions.Multiline | RegexOptions.Singleline);
             if (firstCodeFrame.Success)
             {
                 string firstStack = firstCodeFrame.Groups[1].Value;

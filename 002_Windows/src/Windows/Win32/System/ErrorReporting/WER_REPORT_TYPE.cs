@@ -1,0 +1,6 @@
+namespace Windows.Win32.System.ErrorReporting;
+
+internal enum WER_REPORT_TYPE
+{
+    WerReportCritical = 1,
+}

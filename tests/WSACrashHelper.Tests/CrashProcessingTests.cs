@@ -1,0 +1,98 @@
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using Microsoft.Win32;
+using Xunit;
+
+namespace WSACrashHelper.Tests
+{
+    public class CrashProcessingTests : CrashTestBase
+    {
+        private const string UninstallKey = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\";
+
+        [Fact]
+        public void ScanProcessesEachNewCrashOnceAndClearsItsFlag()
+        {
+            string tombstone = WriteCrash("tombstone_00", Tombstone());
+            string anr = WriteCrash(Path.Combine("old", "anr_01"), Anr());
+            string broken = WriteCrash("tombstone_02", Tombstone(fingerprint: "Other/build"));
+            string handled = WriteCrash("tombstone_03", Tombstone(), readOnly: false);
+            string other = WriteCrash("dropbox_04", Tombstone());
+
+            CrashProcessing.ProcessAllCrashesInDirectory(Folder, "2311.40000.5.0", false);
+
+            string[] lines = TraceOutput.Split('\n').Select(line => line.TrimEnd('\r')).ToArray();
+            Assert.Equal(new[] { anr, tombstone, broken }, lines.Where(line => line.StartsWith(Folder)).OrderBy(line => line, System.StringComparer.Ordinal));
+            Assert.Equal(2, LoggedJson.Length);
+            Assert.All(LoggedJson, json => Assert.Equal(JsonValueKind.Null, json.GetProperty("AppVersion").ValueKind));
+            Assert.False(IsReadOnly(tombstone) || IsReadOnly(anr) || IsReadOnly(broken));
+            Assert.True(IsReadOnly(other));
+            Assert.False(IsReadOnly(handled));
+
+            string before = TraceOutput;
+            CrashProcessing.ProcessAllCrashesInDirectory(Folder, "2311.40000.5.0", false);
+            CrashProcessing.ProcessAllCrashesInDirectory(Path.Combine(Folder, "missing"), "2311.40000.5.0", false);
+            Assert.Equal(before, TraceOutput);
+        }
+
+        [Fact]
+        public void TombstoneIsParsedIntoCommonParameters()
+        {
+            string tombstone = WriteCrash("tombstone_00", Tombstone());
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(UninstallKey + "com.example.game"))
+            {
+                key.SetValue("DisplayVersion", "1.2");
+                key.SetValue("AndroidVersionCode", "34");
+            }
+            try
+            {
+                CrashProcessing.ProcessCrashFile(tombstone, "2311.40000.5.0", false);
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(UninstallKey + "com.example.game");
+            }
+
+            JsonElement json = Assert.Single(LoggedJson);
+            Assert.Equal(Fingerprint, json.GetProperty("BuildFingerprint").GetString());
+            Assert.Equal("x86_64", json.GetProperty("BuildABI").GetString());
+            Assert.Equal("x86_64", json.GetProperty("ProcessABI").GetString());
+            Assert.Equal("com.example.game", json.GetProperty("AppName").GetString());
+            Assert.Equal("2311.40000.5.0", json.GetProperty("ClientVersion").GetString());
+            Assert.Equal("1.2!34", json.GetProperty("AppVersion").GetString());
+        }
+
+        [Fact]
+        public void InvalidFingerprintLogsAnErrorAndNoParameters()
+        {
+            string tombstone = WriteCrash("tombstone_00", Tombstone(fingerprint: "Windows/windows_x86_64/no-version"));
+
+            CrashProcessing.ProcessCrashFile(tombstone, "2311.40000.5.0", false);
+
+            Assert.Contains("Build fingerprint is invalid", TraceOutput);
+            Assert.Empty(LoggedJson);
+        }
+
+        [Fact]
+        public void AnrIsParsedWithItsAppVersion()
+        {
+            string anr = WriteCrash("anr_00", Anr());
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(UninstallKey + "com.example.notes"))
+            {
+                key.SetValue("DisplayVersion", "3.0");
+            }
+            try
+            {
+                CrashProcessing.ProcessCrashFile(anr, null!, false);
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(UninstallKey + "com.example.notes");
+            }
+
+            JsonElement json = Assert.Single(LoggedJson);
+            Assert.Equal("com.example.notes", json.GetProperty("AppName").GetString());
+            Assert.Equal("3.0!", json.GetProperty("AppVersion").GetString());
+        }
+    }
+}

@@ -1,0 +1,86 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using Xunit;
+
+// Trace listeners, the registry and the environment are shared by the whole process.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace WSACrashHelper.Tests
+{
+    /// <summary>
+    /// A temp folder for crash files, and the Trace output captured while a test runs.
+    /// </summary>
+    public abstract class CrashTestBase : IDisposable
+    {
+        protected const string Fingerprint = "Windows/windows_x86_64/windows_x86_64:13/TQ3A.230805.001/2311.40000.5.0:user/release-keys";
+
+        protected readonly string Folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "crash-test-" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly StringWriter trace = new StringWriter();
+        private readonly TextWriterTraceListener listener;
+
+        protected CrashTestBase()
+        {
+            listener = new TextWriterTraceListener(trace);
+            Trace.Listeners.Add(listener);
+        }
+
+        protected string TraceOutput => trace.ToString();
+
+        protected JsonElement[] LoggedJson => TraceOutput.Split('\n')
+            .Where(line => line.StartsWith("{"))
+            .Select(line => JsonDocument.Parse(line).RootElement)
+            .ToArray();
+
+        protected static string Tombstone(string buildId = "5f3a9c", string fingerprint = Fingerprint) => $@"*** *** *** *** *** *** *** *** *** *** *** *** *** *** *** ***
+Build fingerprint: '{fingerprint}'
+ABI: 'x86_64'
+pid: 4242, tid: 4250, name: RenderThread  >>> com.example.game <<<
+signal 11 (SIGSEGV), code 1 (SEGV_MAPERR), fault addr 0x0
+backtrace:
+      #00 pc 000000000001a2b4  /system/lib64/libc.so (abort+164) (BuildId: {buildId})
+      #01 pc 0000000000002f10  /data/app/lib/x86_64/libgame.so (Game::Tick()+48) (BuildId: {buildId})
+
+memory near rdi:
+".Replace("\r\n", "\n");
+
+        protected static string Anr(string laterThread = "dalvik.system.NativeStart.run(Native method)") => $@"----- pid 4242 at 2026-05-01 10:00:00 -----
+Cmd line: com.example.notes
+Build fingerprint: '{Fingerprint}'
+ABI: 'x86_64'
+
+""main"" prio=5 tid=1 Sleeping
+  | group=""main"" sCount=1 ucsCount=0 flags=1 obj=0x72b3c4f0
+  | state=S schedstat=( 0 0 0 ) utm=5 stm=2 core=1 HZ=100
+  at java.lang.Thread.sleep(Native method)
+  at com.example.notes.MainActivity.onClick(MainActivity.java:42)
+
+""Signal Catcher"" daemon prio=10 tid=2 Runnable
+  | group=""system"" sCount=0
+  at {laterThread}
+
+".Replace("\r\n", "\n");
+
+        protected string WriteCrash(string relativePath, string content, bool readOnly = true)
+        {
+            string path = Path.Combine(Folder, relativePath);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, content);
+            if (readOnly)
+            {
+                File.SetAttributes(path, FileAttributes.ReadOnly);
+            }
+            return path;
+        }
+
+        protected static bool IsReadOnly(string path) => File.GetAttributes(path).HasFlag(FileAttributes.ReadOnly);
+
+        public virtual void Dispose()
+        {
+            Trace.Listeners.Remove(listener);
+            Directory.Delete(Folder, true);
+        }
+    }
+}
