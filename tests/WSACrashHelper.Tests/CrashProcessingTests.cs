@@ -1,15 +1,12 @@
 using System.IO;
 using System.Linq;
 using System.Text.Json;
-using Microsoft.Win32;
 using Xunit;
 
 namespace WSACrashHelper.Tests
 {
     public class CrashProcessingTests : CrashTestBase
     {
-        private const string UninstallKey = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\";
-
         [Fact]
         public void ScanProcessesEachNewCrashOnceAndClearsItsFlag()
         {
@@ -39,19 +36,9 @@ namespace WSACrashHelper.Tests
         public void TombstoneIsParsedIntoCommonParameters()
         {
             string tombstone = WriteCrash("tombstone_00", Tombstone());
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(UninstallKey + "com.example.game"))
-            {
-                key.SetValue("DisplayVersion", "1.2");
-                key.SetValue("AndroidVersionCode", "34");
-            }
-            try
-            {
-                CrashProcessing.ProcessCrashFile(tombstone, "2311.40000.5.0", false);
-            }
-            finally
-            {
-                Registry.CurrentUser.DeleteSubKeyTree(UninstallKey + "com.example.game");
-            }
+            InstallApp("com.example.game", "1.2", "34");
+
+            CrashProcessing.ProcessCrashFile(tombstone, "2311.40000.5.0", false);
 
             JsonElement json = Assert.Single(LoggedJson);
             Assert.Equal(Fingerprint, json.GetProperty("BuildFingerprint").GetString());
@@ -77,18 +64,9 @@ namespace WSACrashHelper.Tests
         public void AnrIsParsedWithItsAppVersion()
         {
             string anr = WriteCrash("anr_00", Anr());
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(UninstallKey + "com.example.notes"))
-            {
-                key.SetValue("DisplayVersion", "3.0");
-            }
-            try
-            {
-                CrashProcessing.ProcessCrashFile(anr, null!, false);
-            }
-            finally
-            {
-                Registry.CurrentUser.DeleteSubKeyTree(UninstallKey + "com.example.notes");
-            }
+            InstallApp("com.example.notes", "3.0");
+
+            CrashProcessing.ProcessCrashFile(anr, null!, false);
 
             JsonElement json = Assert.Single(LoggedJson);
             Assert.Equal("com.example.notes", json.GetProperty("AppName").GetString());

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using Microsoft.Win32;
 using Xunit;
 
 // Trace listeners, the registry and the environment are shared by the whole process.
@@ -20,6 +22,7 @@ namespace WSACrashHelper.Tests
         protected readonly string Folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "crash-test-" + Guid.NewGuid().ToString("N"))).FullName;
         private readonly StringWriter trace = new StringWriter();
         private readonly TextWriterTraceListener listener;
+        private readonly List<string> installedApps = new List<string>();
 
         protected CrashTestBase()
         {
@@ -34,13 +37,13 @@ namespace WSACrashHelper.Tests
             .Select(line => JsonDocument.Parse(line).RootElement)
             .ToArray();
 
-        protected static string Tombstone(string buildId = "5f3a9c", string fingerprint = Fingerprint) => $@"*** *** *** *** *** *** *** *** *** *** *** *** *** *** *** ***
+        protected static string Tombstone(string buildId = "5f3a9c", string fingerprint = Fingerprint, string frame00 = "/system/lib64/libc.so (abort+164)") => $@"*** *** *** *** *** *** *** *** *** *** *** *** *** *** *** ***
 Build fingerprint: '{fingerprint}'
 ABI: 'x86_64'
 pid: 4242, tid: 4250, name: RenderThread  >>> com.example.game <<<
 signal 11 (SIGSEGV), code 1 (SEGV_MAPERR), fault addr 0x0
 backtrace:
-      #00 pc 000000000001a2b4  /system/lib64/libc.so (abort+164) (BuildId: {buildId})
+      #00 pc 000000000001a2b4  {frame00} (BuildId: {buildId})
       #01 pc 0000000000002f10  /data/app/lib/x86_64/libgame.so (Game::Tick()+48) (BuildId: {buildId})
 
 memory near rdi:
@@ -75,11 +78,26 @@ ABI: 'x86_64'
             return path;
         }
 
+        /// <summary>
+        /// Writes the app's uninstall key, as its installer would; the test's end removes it.
+        /// </summary>
+        protected void InstallApp(string appName, string displayVersion, string? androidVersionCode = null)
+        {
+            using RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + appName);
+            key.SetValue("DisplayVersion", displayVersion);
+            if (androidVersionCode != null)
+            {
+                key.SetValue("AndroidVersionCode", androidVersionCode);
+            }
+            installedApps.Add(appName);
+        }
+
         protected static bool IsReadOnly(string path) => File.GetAttributes(path).HasFlag(FileAttributes.ReadOnly);
 
         public virtual void Dispose()
         {
             Trace.Listeners.Remove(listener);
+            installedApps.ForEach(app => Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + app));
             Directory.Delete(Folder, true);
         }
     }
