@@ -30,6 +30,11 @@ namespace WSACrashHelper.Tests
             Trace.Listeners.Add(listener);
         }
 
+        /// <summary>
+        /// Where the stand-in for WER queues reports, once WER_REPORT_QUEUE names it.
+        /// </summary>
+        protected string Queue => Path.Combine(Folder, "queue");
+
         protected string TraceOutput => trace.ToString();
 
         protected JsonElement[] LoggedJson => TraceOutput.Split('\n')
@@ -99,6 +104,36 @@ ABI: 'x86_64'
             Trace.Listeners.Remove(listener);
             installedApps.ForEach(app => Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + app));
             Directory.Delete(Folder, true);
+        }
+
+        protected QueuedReport[] QueuedReports() => Directory.Exists(Queue)
+            ? Directory.GetDirectories(Queue).Select(folder => new QueuedReport(folder)).ToArray()
+            : new QueuedReport[0];
+
+        /// <summary>
+        /// A report that the stand-in for WER queued: Report.wer's "Name=Value" lines and the
+        /// attached files beside it.
+        /// </summary>
+        protected class QueuedReport
+        {
+            private readonly ILookup<string, string> lines;
+
+            public QueuedReport(string folder)
+            {
+                Folder = folder;
+                lines = File.ReadAllLines(Path.Combine(folder, "Report.wer"))
+                    .Select(line => line.Split(new[] { '=' }, 2))
+                    .ToLookup(pair => pair[0], pair => pair[1]);
+            }
+
+            public string Folder { get; }
+
+            public string this[string name] => lines[name].Single();
+
+            /// <summary>
+            /// The values of slots 0 to 9, in order, for the slots that were set.
+            /// </summary>
+            public string[] Values => Enumerable.Range(0, 10).SelectMany(i => lines[$"Sig[{i}].Value"]).ToArray();
         }
     }
 }

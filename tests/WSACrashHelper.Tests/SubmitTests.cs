@@ -7,12 +7,9 @@ namespace WSACrashHelper.Tests
 {
     public class SubmitTests : CrashTestBase
     {
-        private readonly string queue;
-
         public SubmitTests()
         {
-            queue = Path.Combine(Folder, "queue");
-            Environment.SetEnvironmentVariable("WER_REPORT_QUEUE", queue);
+            Environment.SetEnvironmentVariable("WER_REPORT_QUEUE", Queue);
         }
 
         public override void Dispose()
@@ -73,36 +70,6 @@ namespace WSACrashHelper.Tests
             CrashProcessing.ProcessCrashFile(WriteCrash("tombstone_00", Tombstone(fingerprint: fingerprint)), null!, true);
 
             Assert.Equal(fingerprint.Substring(0, 259), Assert.Single(QueuedReports())["Sig[0].Value"]);
-        }
-
-        private QueuedReport[] QueuedReports() => Directory.Exists(queue)
-            ? Directory.GetDirectories(queue).Select(folder => new QueuedReport(folder)).ToArray()
-            : new QueuedReport[0];
-
-        /// <summary>
-        /// A report that the stand-in for WER queued: Report.wer's "Name=Value" lines and the
-        /// attached files beside it.
-        /// </summary>
-        private class QueuedReport
-        {
-            private readonly ILookup<string, string> lines;
-
-            public QueuedReport(string folder)
-            {
-                Folder = folder;
-                lines = File.ReadAllLines(Path.Combine(folder, "Report.wer"))
-                    .Select(line => line.Split(new[] { '=' }, 2))
-                    .ToLookup(pair => pair[0], pair => pair[1]);
-            }
-
-            public string Folder { get; }
-
-            public string this[string name] => lines[name].Single();
-
-            /// <summary>
-            /// The values of slots 0 to 9, in order, for the slots that were set.
-            /// </summary>
-            public string[] Values => Enumerable.Range(0, 10).SelectMany(i => lines[$"Sig[{i}].Value"]).ToArray();
         }
     }
 }
