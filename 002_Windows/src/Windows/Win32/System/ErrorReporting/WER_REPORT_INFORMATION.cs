@@ -19,8 +19,12 @@ internal unsafe struct WER_REPORT_INFORMATION
     internal HWND hwndParent;
 
     /// <summary>
-    /// 128 inline chars. A string longer than 127 chars is cut so that the null still fits.
+    /// Copies the text into a buffer of the given size; a longer text is cut so that the null still
+    /// fits.
     /// </summary>
+    private static void CopyText(string text, char* buffer, int size) =>
+        text.AsSpan(0, Math.Min(text.Length, size - 1)).CopyTo(new Span<char>(buffer, size - 1));
+
     internal struct Text128
     {
         private fixed char value[128];
@@ -28,14 +32,11 @@ internal unsafe struct WER_REPORT_INFORMATION
         public static implicit operator Text128(string text)
         {
             Text128 result = default;
-            text.AsSpan(0, Math.Min(text.Length, 127)).CopyTo(new Span<char>(result.value, 127));
+            CopyText(text, result.value, 128);
             return result;
         }
     }
 
-    /// <summary>
-    /// 512 inline chars. A string longer than 511 chars is cut so that the null still fits.
-    /// </summary>
     internal struct Text512
     {
         private fixed char value[512];
@@ -43,7 +44,7 @@ internal unsafe struct WER_REPORT_INFORMATION
         public static implicit operator Text512(string text)
         {
             Text512 result = default;
-            text.AsSpan(0, Math.Min(text.Length, 511)).CopyTo(new Span<char>(result.value, 511));
+            CopyText(text, result.value, 512);
             return result;
         }
     }
