@@ -75,7 +75,7 @@ namespace WSACrashHelper.Tests
             // The uploader's own output folder: tests/WSACrashHelper.Tests/bin/<configuration>/net48 here.
             var testOutput = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             string root = testOutput.Parent.Parent.Parent.Parent.Parent.FullName;
-            string uploader = Path.Combine(root, "001_WSACrashUploader", "bin", testOutput.Parent.Name, "net48", "WSACrashUploader.exe");
+            string uploader = Path.Combine(root, "WSACrashUploader", "bin", testOutput.Parent.Name, "net48", "WSACrashUploader.exe");
             var start = new ProcessStartInfo("mono", uploader)
             {
                 UseShellExecute = false,
