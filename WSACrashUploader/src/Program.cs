@@ -16,9 +16,9 @@ namespace WSACrashUploader
 
         static void Main(string[] args)
         {
-            string dataBasePath = GetDiagnosticsPath();
-            string tombstonesPath = Path.Combine(dataBasePath, "tombstones");
-            string anrPath = Path.Combine(dataBasePath, "anr");
+            string diagnosticsPath = GetDiagnosticsPath();
+            string tombstonesPath = Path.Combine(diagnosticsPath, "tombstones");
+            string anrPath = Path.Combine(diagnosticsPath, "anr");
             string wsaVersion = GetWSAClientVersion();
             var telemetryEnabled = GetTelemetryEnabled();
 
@@ -69,14 +69,14 @@ namespace WSACrashUploader
         private static bool GetTelemetryEnabled()
         {
             bool telemetryEnabled = true;
-            object oudEnabled;
+            object optionalDiagnosticDataEnabled;
             if (IsRunningAsUwp())
             {
-                if (ApplicationData.Current.LocalSettings.Values.TryGetValue("OptionalDiagnosticDataEnabled", out oudEnabled))
+                if (ApplicationData.Current.LocalSettings.Values.TryGetValue("OptionalDiagnosticDataEnabled", out optionalDiagnosticDataEnabled))
                 {
-                    if (oudEnabled is bool)
+                    if (optionalDiagnosticDataEnabled is bool)
                     {
-                        telemetryEnabled = (bool)oudEnabled;
+                        telemetryEnabled = (bool)optionalDiagnosticDataEnabled;
                     }
                 }
                     
@@ -84,11 +84,11 @@ namespace WSACrashUploader
             else
             {
                 var wsaManager = ApplicationDataManager.CreateForPackageFamily(WsaPackageFamilyName);
-                if (wsaManager.LocalSettings.Values.TryGetValue("OptionalDiagnosticDataEnabled", out oudEnabled)) 
+                if (wsaManager.LocalSettings.Values.TryGetValue("OptionalDiagnosticDataEnabled", out optionalDiagnosticDataEnabled)) 
                 {
-                    if (oudEnabled is bool)
+                    if (optionalDiagnosticDataEnabled is bool)
                     {
-                        telemetryEnabled = (bool)oudEnabled;
+                        telemetryEnabled = (bool)optionalDiagnosticDataEnabled;
                     }
                 }
             }

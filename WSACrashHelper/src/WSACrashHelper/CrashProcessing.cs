@@ -64,7 +64,7 @@ namespace WSACrashHelper
             {
                 WatsonParameters watsonParameters = GetPropertiesFromCrash(crashFile);
                 watsonParameters.ClientVersion = clientVersion;
-                Trace.WriteLine(JsonSerializer.Serialize(watsonParameters).ToString());
+                Trace.WriteLine(JsonSerializer.Serialize(watsonParameters));
 
                 if (submit)
                 {
@@ -171,17 +171,17 @@ namespace WSACrashHelper
             Match stackTraceMatch = Regex.Match(content, @"^backtrace[^#]+((\s+#[^\n]+\n)+)", RegexOptions.Multiline | RegexOptions.Singleline);
             if (stackTraceMatch.Success)
             {
-                string stack00 = stackTraceMatch.Groups[1].Value;
+                string backtrace = stackTraceMatch.Groups[1].Value;
                 // BuildId values are masked before hashing, so identical frames hash the same
                 // whatever binaries they came from.
-                stack00 = Regex.Replace(stack00, @"\(BuildId: ([^)]+)\)", "(BuildId: <trimmed>)");
+                backtrace = Regex.Replace(backtrace, @"\(BuildId: ([^)]+)\)", "(BuildId: <trimmed>)");
 
-                tombstone.StackHash = GetCRC32HashHexString(stack00);
+                tombstone.StackHash = GetCRC32HashHexString(backtrace);
 
                 // Frame #00: the word after the frame type is a hex offset, then a path. E.g. "#00
                 // pc 0001a2b4  /system/lib64/libc.so (abort+164)" gives offset 0x1A2B4 and module
                 // libc.so.
-                Match moduleNameMatch = Regex.Match(stack00, @"^[^#]+#00 \w+ (\w*)  ([^(]+) ", RegexOptions.Multiline);
+                Match moduleNameMatch = Regex.Match(backtrace, @"^[^#]+#00 \w+ (\w*)  ([^(]+) ", RegexOptions.Multiline);
                 if (moduleNameMatch.Success)
                 {
                     // An offset that does not parse leaves ModuleOffset null. Leading zeros drop,
@@ -207,10 +207,10 @@ namespace WSACrashHelper
 
             // Takes the indented "at" block after a line with "|", up to the first blank line.
             // FirstStackLine keeps its leading whitespace.
-            Match firstCodeFrame = Regex.Match(content, @"\|[^\n]+\n(\s+at.*?)\n\n", RegexOptions.Multiline | RegexOptions.Singleline);
-            if (firstCodeFrame.Success)
+            Match firstStackMatch = Regex.Match(content, @"\|[^\n]+\n(\s+at.*?)\n\n", RegexOptions.Multiline | RegexOptions.Singleline);
+            if (firstStackMatch.Success)
             {
-                string firstStack = firstCodeFrame.Groups[1].Value;
+                string firstStack = firstStackMatch.Groups[1].Value;
                 anr.FirstStackHash = GetCRC32HashHexString(firstStack);
                 anr.FirstStackLine = firstStack.Split('\n').First();
             }
@@ -235,7 +235,6 @@ namespace WSACrashHelper
         private static string GetCRC32HashHexString(string stack)
         {
             string concat = stack.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(x => x)
                 .DefaultIfEmpty()
                 .Aggregate((x, y) => x + y) ?? string.Empty;
 

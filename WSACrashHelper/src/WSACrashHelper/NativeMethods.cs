@@ -112,7 +112,7 @@ namespace WSACrashHelper
             // Truncate values so that, with the terminating null, they fit in 260 characters.
             if (value != null && (value.Length + 1) > 260)
             {
-                value = value?.Substring(0, 259);
+                value = value.Substring(0, 259);
             }
 
             Marshal.ThrowExceptionForHR(PInvoke.WerReportSetParameter(
