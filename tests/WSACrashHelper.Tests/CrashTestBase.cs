@@ -17,6 +17,8 @@ namespace WSACrashHelper.Tests
     /// </summary>
     public abstract class CrashTestBase : IDisposable
     {
+        private const string UninstallKey = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\";
+
         protected const string Fingerprint = "Windows/windows_x86_64/windows_x86_64:13/TQ3A.230805.001/2311.40000.5.0:user/release-keys";
 
         protected readonly string Folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "crash-test-" + Guid.NewGuid().ToString("N"))).FullName;
@@ -88,7 +90,7 @@ ABI: 'x86_64'
         /// </summary>
         protected void InstallApp(string appName, string displayVersion, string? androidVersionCode = null)
         {
-            using RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + appName);
+            using RegistryKey key = Registry.CurrentUser.CreateSubKey(UninstallKey + appName);
             key.SetValue("DisplayVersion", displayVersion);
             if (androidVersionCode != null)
             {
@@ -102,7 +104,7 @@ ABI: 'x86_64'
         public virtual void Dispose()
         {
             Trace.Listeners.Remove(listener);
-            installedApps.ForEach(app => Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + app));
+            installedApps.ForEach(app => Registry.CurrentUser.DeleteSubKeyTree(UninstallKey + app));
             Directory.Delete(Folder, true);
         }
 
